@@ -1,0 +1,27 @@
+/*
+ * Lists the kinds of events passed over the application bus, and whether a login state change came
+ * from a login or a logout.
+ */
+namespace Print.UI.Services.Bus
+{
+    public enum EventType
+    {
+        ShowSettings = 0,
+        UpdateStatus,
+        Exit,
+        LoginStateChanged,
+        SlipsListUpdated,
+        CardEventPosted,
+        CardReceived,
+        ConfigurationChanged,
+        UpdatesReceived,
+        UpdatesDataReceived,
+        CashierLoginStateChanged
+    }
+
+    public enum LoginStateSource
+    {
+        Login,
+        Logout
+    }
+}
