@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Print.Shared.Common.Generics;
-using Print.Shared.Config.Runtime;
 using Print.Shared.Services.Bus;
 using Print.UI.Services.AuthDevice.Scanners;
 using Print.UI.Services.AuthDevice.Scanners.Extensions;

@@ -4,7 +4,7 @@ namespace Print.UI.Services.Bus
   public class ConfigurationChangedEvent : BaseEvent
   {
     public ConfigurationChangedEvent(object sender)
-      : base(sender, (int)EventType.ConfigChanged)
+      : base(sender, (int)EventType.ConfigurationChanged)
     {
     }
   }

@@ -7,8 +7,8 @@ namespace Print.UI.Services.Bus
     public enum EventType
     {
         ShowSettings = 0,
-        UpdateStatus,
-        Exit,
+        ShowUpdateStatus,
+        ExitApplication,
         LoginStateChanged,
         SlipsListUpdated,
         CardEventPosted,

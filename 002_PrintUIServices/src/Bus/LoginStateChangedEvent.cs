@@ -6,12 +6,6 @@ using Print.Shared.Network.Models.Login;
 
 namespace Print.UI.Services.Bus
 {
-  public enum LoginStateSource
-  {
-    Unknow,
-    Uuid,
-    User
-  };
   public sealed class LoginStateChangedEvent : BaseNetworkEvent
   {
     /// <summary>

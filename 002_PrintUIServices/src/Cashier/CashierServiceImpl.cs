@@ -1,12 +1,10 @@
 using System;
 using Print.Shared.Common.Generics;
 using Print.Shared.Config.Auth;
-using Print.Shared.Config.Runtime;
 using Print.Shared.Services.Bus;
 using Print.Shared.Threading;
 using Print.UI.Services.Bus;
 using Print.UI.Services;
-using Print.UI.Services.Config;
 
 namespace Print.UI.Services.Cashier
 {

@@ -2,7 +2,6 @@ namespace Print.UI.Services.Remote
 {
     using System;
     using System.Globalization;
-    using Print.Shared.Common.Contracts;
     using Print.Shared.Common.Generics;
     using Print.Shared.Common.Service;
     using Print.Shared.Config;
@@ -11,7 +10,6 @@ namespace Print.UI.Services.Remote
     using Print.Shared.Network.Models.Slips;
     using Print.Shared.Services.Bus;
     using Print.Shared.Threading;
-    using Print.Shared.Threading.Contracts;
     using Print.Shared.Log;
     using Print.UI.Core.UI;
     using Print.UI.Services.Bus;

@@ -1,6 +1,5 @@
 using System;
 using Print.Shared.Common.Generics;
-using Print.Shared.Log.Extensions;
 using PCSC;
 using PCSC.Iso7816;
 

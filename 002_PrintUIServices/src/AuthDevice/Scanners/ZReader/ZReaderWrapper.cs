@@ -8,7 +8,6 @@
 
 using System;
 using System.Runtime.InteropServices;
-using Print.Shared.Common.Logger;
 
 #endregion
 

@@ -1,0 +1,9 @@
+namespace Print.Shared.Config
+{
+    public enum PrintType
+    {
+        Default,
+        Monochrome,
+        Grayscale
+    }
+}

@@ -1,0 +1,9 @@
+namespace Print.Shared.Network.Models.Slips
+{
+    public enum SlipState
+    {
+        Received,
+        Printing,
+        Printed
+    }
+}
