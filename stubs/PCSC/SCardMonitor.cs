@@ -1,7 +1,8 @@
 /*
- * Stand-in for the PC/SC library: watches one reader by polling its folder under PCSC_STUB_DIR and
- * raises CardInserted when the card file appears (also when it is there at Start) and CardRemoved
- * when it goes. Events come on the monitor's own thread.
+ * Stand-in for the PC/SC library: watches one reader by polling its folder under PCSC_STUB_DIR
+ * every 150 ms and raises CardInserted when a card file appears (also when it is there at Start)
+ * and CardRemoved when it goes. Start fails for an unknown reader. Events come on the monitor's
+ * own thread.
  */
 using System;
 using System.Threading;
@@ -44,6 +45,8 @@ namespace PCSC
         {
             if (readerName == null)
                 throw new ArgumentNullException("readerName");
+            if (!StubDevices.ReaderExists(readerName))
+                throw new InvalidOperationException("Unknown reader: " + readerName);
 
             lock (mLock)
             {
@@ -74,14 +77,26 @@ namespace PCSC
 
         private void watch(string readerName, CancellationToken cancellation)
         {
-            var wasPresent = false;
+            // A change is reported once two readings in a row agree, so a card file caught half
+            // written is not taken for a removal; another UID in place is a removal and an insert.
+            string reported = null;
+            string before = null;
+            var hasBefore = false;
             while (!cancellation.IsCancellationRequested)
             {
-                var isPresent = StubDevices.IsCardPresent(readerName);
-                if (isPresent != wasPresent && !cancellation.IsCancellationRequested)
+                var uid = StubDevices.ReadCardUid(readerName);
+                var reading = uid == null ? null : BitConverter.ToString(uid);
+                var steady = hasBefore && reading == before;
+                before = reading;
+                hasBefore = true;
+
+                if (steady && reading != reported && !cancellation.IsCancellationRequested)
                 {
-                    wasPresent = isPresent;
-                    raise(readerName, isPresent);
+                    if (reported != null)
+                        raise(readerName, false);
+                    if (reading != null)
+                        raise(readerName, true);
+                    reported = reading;
                 }
 
                 cancellation.WaitHandle.WaitOne(PollInterval);
