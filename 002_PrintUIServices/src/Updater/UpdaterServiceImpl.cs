@@ -46,8 +46,9 @@ namespace Print.UI.Services.Updater
     public void OnLogin()
     {
       mTimer.Stop();
-      mTimer.Interval = 1;
+      mTimer.Interval = TimeSpan.FromMinutes(TimeoutCheckerMin).TotalMilliseconds;
       mTimer.Start();
+      ThreadExecutor.ExecuteOnPool(check);
     }
 
     public void OnLogout()
@@ -74,7 +75,6 @@ namespace Print.UI.Services.Updater
 
     private void check()
     {
-      mTimer.Interval = TimeSpan.FromMinutes(TimeoutCheckerMin).TotalMilliseconds;
       Logger.Instance.Info("Check updates for version", LocalVersion);
       CompositionRoot.Get<IRemoteService>().BeginGetUpdates(LocalVersion);
     }
