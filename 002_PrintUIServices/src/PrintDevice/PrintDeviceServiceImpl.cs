@@ -127,6 +127,7 @@ namespace Print.UI.Services.PrintDevice
         #endregion
 
         //Start navigation to slip
+        Logger.Instance.Info("Navigate to slip", printRequest.Slip.Id, printRequest.Slip.Url);
         browser.Navigate(printRequest.Slip.Url);
       }
       catch (Exception ex)
