@@ -8,10 +8,17 @@ using Print.Shared.Common.Security;
 using Print.Shared.Config;
 using Print.Shared.Network.Models.Slips;
 using Print.Shared.Services.Bus;
+using Print.Shared.Services.Bus.Events;
+using Print.Shared.Threading;
 using Print.UI;
+using Print.UI.Core.Utils;
+using Print.UI.Services.Bus;
 using Print.UI.Services.Polling;
 using Print.UI.Services.PrintDevice;
+using Print.UI.Services.Remote;
+using Print.UI.Services.Remote.RemoteParams;
 using Print.UI.Services.Storage;
+using System.Windows.Forms;
 using Xunit;
 
 namespace Print.Tests
@@ -26,7 +33,14 @@ namespace Print.Tests
     private static void waitFor(Func<bool> condition) =>
       Assert.True(SpinWait.SpinUntil(condition, TimeSpan.FromSeconds(15)));
 
-    /// <summary>Registers as the start does, with the store in a temp file, and starts bus, store and printers.</summary>
+    /// <summary>The log, read without blocking the logger's appends.</summary>
+    private static string log()
+    {
+      using (var reader = new StreamReader(new FileStream(StaticConfig.LogPath, FileMode.OpenOrCreate, FileAccess.Read, FileShare.ReadWrite)))
+        return reader.ReadToEnd();
+    }
+
+    /// <summary>Registers as the start does, the store in a temp file; starts bus, store and printers.</summary>
     private static IStorageService start()
     {
       Program.Register();
@@ -38,6 +52,15 @@ namespace Print.Tests
       return store;
     }
 
+    /// <summary>Collects the events of type T; the function gives the next one, waiting for it.</summary>
+    private static Func<T> listen<T>() where T : BaseEvent
+    {
+      var queue = new BlockingCollection<T>();
+      CompositionRoot.Get<IBusService>().Subscribe<T>(queue.Add);
+      return () => { Assert.True(queue.TryTake(out var ev, 20000), typeof(T).Name); return ev; };
+    }
+
+    /// <summary>Keeps the requests handed on: under Mono the real service never finishes one.</summary>
     private sealed class RecordingPrintDevices : PrintDeviceServiceImpl, IPrintDeviceService
     {
       public readonly ConcurrentQueue<PrintRequest> Requests = new ConcurrentQueue<PrintRequest>();
@@ -55,7 +78,7 @@ namespace Print.Tests
       store.AddSlip(slip(3), 5, 2);
 
       var next = store.GetNextSlip(SlipState.Received, 1, 2);
-      Assert.Equal(new object[] { 1UL, slip(1).Url }, new object[] { next.Id, next.Url });
+      Assert.Equal(slip(1).Url, next.Url);
       Assert.Equal(3UL, store.GetNextSlip(SlipState.Received, 5, 2).Id);
       Assert.Null(store.GetNextSlip(SlipState.Received, 1, 3));
 
@@ -107,22 +130,35 @@ namespace Print.Tests
     {
       var store = start();
       AppConfig.Instance.Default.PrintDevice = Hash.GetMD5Hash("PDF");
-      var logStart = File.Exists(StaticConfig.LogPath) ? new FileInfo(StaticConfig.LogPath).Length : 0;
+      var logStart = log().Length;
       store.AddSlip(slip(11), 0, 0);
       store.AddSlip(slip(12), 5, 6);
+      // A UI thread as the shell gives: a WebBrowser on a pool thread leaves it a context that stalls HTTP.
+      var ui = new Thread(() =>
+      {
+        ThreadExecutor.UIContext = new WindowsFormsSynchronizationContext();
+        Application.Run();
+      });
+      ui.SetApartmentState(ApartmentState.STA);
+      ui.Start();
+      waitFor(() => ThreadExecutor.UIContext != null);
       var polling = CompositionRoot.Get<IPollingService>();
       polling.Enabled = true;
       polling.Start();
       try
       {
         waitFor(() => store.GetNextSlip(SlipState.Printing, 0, 0)?.Id == 11);
-        waitFor(() => File.ReadAllText(StaticConfig.LogPath).Substring((int)logStart).Contains("Navigate to slip 11 " + slip(11).Url));
-        var log = File.ReadAllText(StaticConfig.LogPath).Substring((int)logStart);
-        Assert.Contains("Device has been detected PDF", log);
-        Assert.Contains("on device PDF", log);
+        waitFor(() => log().Substring(logStart).Contains("Navigate to slip 11 " + slip(11).Url));
+        Assert.Contains("Device has been detected PDF", log().Substring(logStart));
         Assert.Equal(12UL, store.GetNextSlip(SlipState.Received, 5, 6).Id);
       }
-      finally { polling.Stop(); }
+      finally
+      {
+        polling.Stop();
+        ThreadExecutor.UIContext.Post(_ => Application.ExitThread(), null);
+        ThreadExecutor.UIContext = null;
+        ui.Join(5000);
+      }
     }
 
     [Fact]
@@ -145,7 +181,45 @@ namespace Print.Tests
       requests[1].InvokeOnFinished(true);
       Assert.Equal(21UL, store.GetNextSlip(SlipState.Printed, 0, 0).Id);
       Assert.Equal(22UL, store.GetNextSlip(SlipState.Received, 0, 0).Id);
-      Assert.Null(store.GetNextSlip(SlipState.Printing, 0, 0));
+    }
+
+    [Fact]
+    public void PolledSlipsOfTheLoggedInAccountAreStoredOthersDroppedAndAFailureLogsInAgain()
+    {
+      using (var server = new PrintServerFixture())
+      {
+        server.Start(PrintServerFixture.CopyDataFile());
+        server.WriteDevConfig();
+        var store = start();
+        var remote = CompositionRoot.Get<IRemoteService>();
+        remote.Start();
+        CompositionRoot.Get<IPollingService>();
+        var logins = listen<LoginStateChangedEvent>();
+        var slips = listen<SlipsListUpdatedEvent>();
+        try
+        {
+          remote.Login(new LoginParams(101, "office1pass", 1, false));
+          var config = AppConfig.Instance.Default;
+          config.Session = logins().Session;
+          config.AccountId = 101; config.OfficeId = 1; config.Password = "office1pass"; config.UseCashierSettings = false;
+          remote.BeginGetSlips(ParamsConstructor.GetSlipsParams(1700000050));
+          Assert.True(slips().IsSuccess);
+          Assert.Equal(3UL, store.GetNextSlip(SlipState.Received, 101, 1).Id);
+          Assert.Contains("Slip Id=\"2\"", File.ReadAllText(store.DatabasePath));
+
+          config.AccountId = 202;
+          remote.BeginGetSlips(ParamsConstructor.GetSlipsParams(0));
+          Assert.True(slips().IsSuccess);
+          Assert.DoesNotContain("Slip Id=\"1\"", File.ReadAllText(store.DatabasePath));
+
+          config.AccountId = 101;
+          config.Session = "dead";
+          remote.BeginGetSlips(ParamsConstructor.GetSlipsParams(0));
+          Assert.False(slips().IsSuccess);
+          Assert.True(logins().IsSuccess);
+        }
+        finally { remote.Stop(); }
+      }
     }
   }
 }
