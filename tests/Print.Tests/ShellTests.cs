@@ -19,40 +19,21 @@ using Xunit;
 namespace Print.Tests
 {
   /// <summary>
-  /// Starts the bus, the remote service and the shell on one STA thread running a message loop, as the start
-  /// does. One thread for all tests: Mono's WindowsFormsSynchronizationContext posts to the first UI thread.
+  /// Starts the bus, the remote service and the shell on the UI thread, as the start does.
   /// </summary>
   public class ShellTests : IDisposable
   {
-    private static int sUiThread;
-    private static readonly Lazy<Control> sPump = new Lazy<Control>(() =>
-    {
-      Control pump = null;
-      var ready = new ManualResetEventSlim();
-      var thread = new Thread(() =>
-      {
-        pump = new Control();
-        pump.CreateControl();
-        sUiThread = Thread.CurrentThread.ManagedThreadId;
-        ready.Set();
-        Application.Run();
-      }) { IsBackground = true };
-      thread.SetApartmentState(ApartmentState.STA);
-      thread.Start();
-      Assert.True(ready.Wait(10000));
-      return pump;
-    });
     private readonly ShellServiceImpl mShell;
 
     public ShellTests()
     {
       Program.Register();
-      sPump.Value.Invoke(new Action(() =>
+      UiThread.Invoke(() =>
       {
         CompositionRoot.Get<IBusService>().Start();
         CompositionRoot.Get<IRemoteService>().Start();
         CompositionRoot.Get<IShellService>().Start();
-      }));
+      });
       mShell = (ShellServiceImpl)CompositionRoot.Get<IShellService>();
     }
 
@@ -80,8 +61,8 @@ namespace Print.Tests
       var done = new ManualResetEventSlim();
       ThreadExecutor.ExecuteOnUIThread(() => { posted = Thread.CurrentThread.ManagedThreadId; done.Set(); });
       Assert.True(done.Wait(5000));
-      Assert.Equal(sUiThread, ran);
-      Assert.Equal(sUiThread, posted);
+      Assert.Equal(UiThread.Id, ran);
+      Assert.Equal(UiThread.Id, posted);
       Assert.NotEqual(IntPtr.Zero, mShell.UIHandle);
     }
 

@@ -2,14 +2,12 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Print.Shared.Common.Injection;
 using Print.Shared.Common.Security;
 using Print.Shared.Config;
 using Print.Shared.Network.Models.Slips;
 using Print.Shared.Services.Bus;
 using Print.Shared.Services.Bus.Events;
-using Print.Shared.Threading;
 using Print.UI;
 using Print.UI.Core.Utils;
 using Print.UI.Services.Bus;
@@ -17,8 +15,8 @@ using Print.UI.Services.Polling;
 using Print.UI.Services.PrintDevice;
 using Print.UI.Services.Remote;
 using Print.UI.Services.Remote.RemoteParams;
+using Print.UI.Services.Shell;
 using Print.UI.Services.Storage;
-using System.Windows.Forms;
 using Xunit;
 
 namespace Print.Tests
@@ -133,15 +131,9 @@ namespace Print.Tests
       var logStart = log().Length;
       store.AddSlip(slip(11), 0, 0);
       store.AddSlip(slip(12), 5, 6);
-      // A UI thread as the shell gives: a WebBrowser on a pool thread leaves it a context that stalls HTTP.
-      var ui = new Thread(() =>
-      {
-        ThreadExecutor.UIContext = new WindowsFormsSynchronizationContext();
-        Application.Run();
-      });
-      ui.SetApartmentState(ApartmentState.STA);
-      ui.Start();
-      waitFor(() => ThreadExecutor.UIContext != null);
+      // The shell on the UI thread: a WebBrowser on a pool thread leaves it a context that stalls HTTP.
+      var shell = CompositionRoot.Get<IShellService>();
+      UiThread.Invoke(shell.Start);
       var polling = CompositionRoot.Get<IPollingService>();
       polling.Enabled = true;
       polling.Start();
@@ -155,9 +147,7 @@ namespace Print.Tests
       finally
       {
         polling.Stop();
-        ThreadExecutor.UIContext.Post(_ => Application.ExitThread(), null);
-        ThreadExecutor.UIContext = null;
-        ui.Join(5000);
+        shell.ExecOnUIHandle(shell.Stop);
       }
     }
 

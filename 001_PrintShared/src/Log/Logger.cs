@@ -42,13 +42,14 @@ namespace Print.Shared.Log
                 Thread.CurrentThread.ManagedThreadId, string.Join(" ", (args ?? new object[0]).Select(format)));
             lock (mLock)
             {
-                Console.WriteLine(line);
+                // Logging never fails its caller, also from a finalizer after the console has closed.
                 try
                 {
+                    Console.WriteLine(line);
                     Directory.CreateDirectory(StaticConfig.DataPath);
                     File.AppendAllText(StaticConfig.LogPath, line + Environment.NewLine);
                 }
-                catch (IOException)
+                catch (Exception)
                 {
                 }
             }
