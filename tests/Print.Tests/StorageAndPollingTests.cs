@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Print.Shared.Common.Injection;
 using Print.Shared.Common.Security;
 using Print.Shared.Config;
