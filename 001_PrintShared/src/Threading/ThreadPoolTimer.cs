@@ -6,7 +6,7 @@ namespace Print.Shared.Threading
 {
     /// <summary>
     /// Raises OnElapsed on the thread pool every Interval milliseconds while running; ticks never
-    /// overlap, and a new Interval takes effect from the next tick.
+    /// overlap, and a new Interval takes effect at once, or from the end of a running tick.
     /// </summary>
     public sealed class ThreadPoolTimer
     {
@@ -14,6 +14,7 @@ namespace Print.Shared.Threading
         private readonly string mName;
         private Timer mTimer;
         private double mInterval = 1000;
+        private bool mIsTicking;
 
         public ThreadPoolTimer(string name)
         {
@@ -30,7 +31,8 @@ namespace Print.Shared.Threading
                 lock (mLock)
                 {
                     mInterval = value;
-                    mTimer?.Change(dueTime(), Timeout.Infinite);
+                    if (!mIsTicking)
+                        mTimer?.Change(dueTime(), Timeout.Infinite);
                 }
             }
         }
@@ -67,9 +69,12 @@ namespace Print.Shared.Threading
         {
             Timer timer;
             lock (mLock)
+            {
                 timer = mTimer;
-            if (timer == null)
-                return;
+                if (timer == null)
+                    return;
+                mIsTicking = true;
+            }
 
             try
             {
@@ -82,6 +87,7 @@ namespace Print.Shared.Threading
 
             lock (mLock)
             {
+                mIsTicking = false;
                 if (ReferenceEquals(timer, mTimer))
                     mTimer.Change(dueTime(), Timeout.Infinite);
             }
