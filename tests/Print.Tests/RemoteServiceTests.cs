@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using Print.Shared.Common.Injection;
@@ -44,17 +43,9 @@ namespace Print.Tests
       mServer.Stop();
     }
 
-    /// <summary>Collects the events of type T; the function gives the next one, waiting for it.</summary>
-    private Func<T> listen<T>() where T : BaseEvent
+    private static Func<T> listen<T>() where T : BaseEvent
     {
-      var queue = new BlockingCollection<T>();
-      mBus.Subscribe<T>(queue.Add);
-      return () =>
-      {
-        T ev;
-        Assert.True(queue.TryTake(out ev, 15000), "no " + typeof(T).Name);
-        return ev;
-      };
+      return BusEvents.Listen<T>(15000);
     }
 
     private LoginStateChangedEvent loginOffice1(Func<LoginStateChangedEvent> next, string password = "office1pass")

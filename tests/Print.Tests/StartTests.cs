@@ -1,4 +1,3 @@
-using System.Collections.Concurrent;
 using System.IO;
 using System.Threading;
 using Print.Shared.Common.Injection;
@@ -27,24 +26,19 @@ namespace Print.Tests
         var remote = CompositionRoot.Get<IRemoteService>();
         bus.Start();
         remote.Start();
-        var logins = new BlockingCollection<LoginStateChangedEvent>();
-        var posted = new BlockingCollection<CardEventPostedEvent>();
-        bus.Subscribe<LoginStateChangedEvent>(logins.Add);
-        bus.Subscribe<CardEventPostedEvent>(posted.Add);
+        var logins = BusEvents.Listen<LoginStateChangedEvent>(15000);
+        var posted = BusEvents.Listen<CardEventPostedEvent>(15000);
         try
         {
           remote.Login(new LoginParams(101, "office1pass", 1, false));
-          LoginStateChangedEvent login;
-          Assert.True(logins.TryTake(out login, 15000));
+          var login = logins();
           var config = AppConfig.Instance.Default;
           Assert.Equal(new object[] { 101, 1, "office1pass", login.Session, login.TimeStamp },
             new object[] { config.AccountId, config.OfficeId, config.Password, config.Session, config.TimeStamp });
           Assert.Contains(login.Session, File.ReadAllText(StaticConfig.AppConfigPath));
 
           bus.Publish(new CardReceivedEvent(this, null, true, new byte[] { 4, 0xA1, 0xB2, 0xC3, 0xD4 }));
-          CardEventPostedEvent ev;
-          Assert.True(posted.TryTake(out ev, 15000));
-          Assert.True(ev.IsSuccess);
+          Assert.True(posted().IsSuccess);
           Assert.True(SpinWait.SpinUntil(() => server.Output.Contains("card in account 101 office 1 data 04-A1-B2-C3-D4 ok"), 5000));
         }
         finally

@@ -51,13 +51,7 @@ namespace Print.Tests
       return store;
     }
 
-    /// <summary>Collects the events of type T; the function gives the next one, waiting for it.</summary>
-    private static Func<T> listen<T>() where T : BaseEvent
-    {
-      var queue = new BlockingCollection<T>();
-      CompositionRoot.Get<IBusService>().Subscribe<T>(queue.Add);
-      return () => { Assert.True(queue.TryTake(out var ev, 20000), typeof(T).Name); return ev; };
-    }
+    private static Func<T> listen<T>() where T : BaseEvent => BusEvents.Listen<T>(20000);
 
     /// <summary>Keeps the requests handed on: under Mono the real service never finishes one.</summary>
     private sealed class RecordingPrintDevices : PrintDeviceServiceImpl, IPrintDeviceService
