@@ -24,7 +24,7 @@ namespace Print.UI.Services.Shell
       var updater = CompositionRoot.Get<IUpdaterService>();
       var remote = CompositionRoot.Get<IRemoteService>();
       var bus = CompositionRoot.Get<IBusService>();
-      var available = updater.LastCheckTime != default(DateTime) && updater.HasSomeUpdatesAvailable;
+      var available = updater.HasSomeUpdatesAvailable;
       place(new Label { Text = Strings.UpdaterCurrentVersion + ": " + shell.AppVersion }, 12, 12, 416);
       place(new Label(), 12, 40, 416).Text = updater.LastCheckTime == default(DateTime) ? Strings.UpdaterServiceNotAvailable
         : available ? Strings.UpdaterNewVersion + ": " + updater.RemoteVersion : Strings.UpdaterNoUpdates;
