@@ -16,7 +16,7 @@ namespace Print.Shared.Common.Processes
 				{
 					psi.Verb = "runas";
 				}
-				var proc = System.Diagnostics.Process.Start(psi);
+				using var proc = System.Diagnostics.Process.Start(psi);
 				proc.WaitForExit();
 				return proc.ExitCode;
 			}
@@ -37,7 +37,7 @@ namespace Print.Shared.Common.Processes
 					psi.Verb = "runas";
 				}
 
-				var proc = System.Diagnostics.Process.Start(psi);
+				using var proc = System.Diagnostics.Process.Start(psi);
 
 				return proc.Id;
 			}
@@ -85,7 +85,12 @@ namespace Print.Shared.Common.Processes
 				var processes = Process.GetProcessesByName(processName);
 				foreach (var proc in processes)
 				{
-					proc.Kill();
+					try
+					{
+						proc.Kill();
+					}
+					catch
+					{}
 				}
 			}
 			catch
@@ -100,7 +105,7 @@ namespace Print.Shared.Common.Processes
 
 			File.WriteAllText(tmpBatPath, execArgs, Encoding.Default);
 		
-			psi.Arguments = "/C " + tmpBatPath;
+			psi.Arguments = "/S /C \"\"" + tmpBatPath + "\"\"";
 			psi.WindowStyle = ProcessWindowStyle.Hidden;
 			if (elevated)
 			{
@@ -110,7 +115,7 @@ namespace Print.Shared.Common.Processes
 
 			psi.FileName = "cmd.exe";
 
-			System.Diagnostics.Process.Start(psi);
+			System.Diagnostics.Process.Start(psi)?.Dispose();
 
             var thisProc = System.Diagnostics.Process.GetCurrentProcess();
 			thisProc.Kill();
@@ -126,7 +131,7 @@ namespace Print.Shared.Common.Processes
 				psi.WindowStyle = ProcessWindowStyle.Hidden;
 				psi.UseShellExecute = false;
 
-				Process proc = new Process();
+				using Process proc = new Process();
 				proc.StartInfo = psi;
 
 				proc.Start();
@@ -154,9 +159,10 @@ namespace Print.Shared.Common.Processes
 				if (elevated)
 				{
 					psi.Verb = "runas";
+					psi.UseShellExecute = true;
 				}
 
-				Process proc = new Process();
+				using Process proc = new Process();
 				proc.StartInfo = psi;
 
 				proc.Start();
