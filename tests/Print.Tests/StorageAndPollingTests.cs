@@ -51,6 +51,15 @@ namespace Print.Tests
       return store;
     }
 
+    /// <summary>Logs in as account 101 of office 1 and keeps the login in AppConfig, as the start's join does.</summary>
+    private static void loginOffice1(IRemoteService remote, Func<LoginStateChangedEvent> logins)
+    {
+      remote.Login(new LoginParams(101, "office1pass", 1, false));
+      var config = AppConfig.Instance.Default;
+      config.Session = logins().Session;
+      config.AccountId = 101; config.OfficeId = 1; config.Password = "office1pass"; config.UseCashierSettings = false;
+    }
+
     private static Func<T> listen<T>() where T : BaseEvent => BusEvents.Listen<T>(20000);
 
     /// <summary>Keeps the requests handed on: under Mono the real service never finishes one.</summary>
@@ -169,6 +178,41 @@ namespace Print.Tests
     }
 
     [Fact]
+    public void PollingStoppedAndStartedAgainPollsTheServerAgain()
+    {
+      using (var server = new PrintServerFixture())
+      {
+        server.Start(PrintServerFixture.CopyDataFile());
+        server.WriteDevConfig();
+        start();
+        CompositionRoot.Register<IPrintDeviceService>(() => new RecordingPrintDevices());
+        var remote = CompositionRoot.Get<IRemoteService>();
+        remote.Start();
+        var polling = CompositionRoot.Get<IPollingService>();
+        var polls = 0;
+        CompositionRoot.Get<IBusService>().Subscribe<SlipsListUpdatedEvent>(e => Interlocked.Increment(ref polls));
+        try
+        {
+          loginOffice1(remote, listen<LoginStateChangedEvent>());
+          polling.Timeout = TimeSpan.FromMilliseconds(100);
+          polling.Enabled = true;
+          polling.Start();
+          waitFor(() => polls > 0);
+          polling.Stop();
+          Thread.Sleep(500);
+          var stopped = polls;
+          polling.Start();
+          waitFor(() => polls > stopped);
+        }
+        finally
+        {
+          polling.Stop();
+          remote.Stop();
+        }
+      }
+    }
+
+    [Fact]
     public void PolledSlipsOfTheLoggedInAccountAreStoredOthersDroppedAndAFailureLogsInAgain()
     {
       using (var server = new PrintServerFixture())
@@ -183,10 +227,8 @@ namespace Print.Tests
         var slips = listen<SlipsListUpdatedEvent>();
         try
         {
-          remote.Login(new LoginParams(101, "office1pass", 1, false));
+          loginOffice1(remote, logins);
           var config = AppConfig.Instance.Default;
-          config.Session = logins().Session;
-          config.AccountId = 101; config.OfficeId = 1; config.Password = "office1pass"; config.UseCashierSettings = false;
           remote.BeginGetSlips(ParamsConstructor.GetSlipsParams(1700000050));
           Assert.True(slips().IsSuccess);
           Assert.Equal(3UL, store.GetNextSlip(SlipState.Received, 101, 1).Id);

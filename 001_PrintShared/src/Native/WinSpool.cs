@@ -8,6 +8,11 @@ namespace Print.Shared.Native
     /// </summary>
     public static class WinSpool
     {
+        /// <summary>
+        /// What DocumentProperties gives when its dialog is closed with OK.
+        /// </summary>
+        public const int IDOK = 1;
+
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
         public struct DEVMODE
         {

@@ -64,6 +64,7 @@ namespace Print.UI.Services.Cashier
       base.onStop();
 
       stopSettingsMonitoringTimer();
+      mTimer.OnElapsed -= new EventHandler<TimerElapsedEventArgs>(onTimer_OnElapsed);
     }
 
     private void publishCashierLoginStateChangedEvent(CashierLoginStateChangedEvent ev)

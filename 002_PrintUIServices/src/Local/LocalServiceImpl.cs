@@ -14,6 +14,7 @@ namespace Print.UI.Services.Local
   {
     #region Private members
     private IPCClientPeer mClient;
+    private readonly object mLock = new object();
     #endregion
 
     private class DummyLocalRequest : JsonSerializable<DummyLocalRequest>
@@ -58,8 +59,11 @@ namespace Print.UI.Services.Local
     {
       base.onStop();
 
-      mClient?.Disconnect();
-      mClient = null;
+      lock (mLock)
+      {
+        mClient?.Disconnect();
+        mClient = null;
+      }
     }
 
     private void writeAsync(ISerializable message)
@@ -74,12 +78,15 @@ namespace Print.UI.Services.Local
     {
       try
       {
-        if(mClient == null)
-          mClient = new IPCClientPeer(StaticConfig.PipeName, new IPCMessageFactoryImpl());
-        if(!mClient.IsConnected)
-          mClient.Connect();
+        lock (mLock)
+        {
+          if(mClient == null)
+            mClient = new IPCClientPeer(StaticConfig.PipeName, new IPCMessageFactoryImpl());
+          if(!mClient.IsConnected)
+            mClient.Connect();
 
-        return mClient.Write(message);
+          return mClient.Write(message);
+        }
       }
       catch(Exception ex)
       {

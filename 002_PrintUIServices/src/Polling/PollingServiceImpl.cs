@@ -255,7 +255,7 @@ namespace Print.UI.Services.Polling
     {
       base.onStart();
 
-      mIsFirstTime = true;
+      onTimeoutChanged();
       mPrintTimer.Start();
     }
 

@@ -40,6 +40,9 @@ namespace Print.UI.Services.PrintDevice
 
         private void setupPrinterSettings(IntPtr handle, byte[] config, PrinterSettings settings)
         {
+            if (config.Length < Marshal.SizeOf(typeof(WinSpool.DEVMODE)))
+                return;
+
             var pin = GCHandle.Alloc(config, GCHandleType.Pinned);
             var devMode = (WinSpool.DEVMODE)Marshal.PtrToStructure(pin.AddrOfPinnedObject(), typeof(WinSpool.DEVMODE));
             pin.Free();
@@ -48,6 +51,8 @@ namespace Print.UI.Services.PrintDevice
             int sz = WinSpool.DocumentProperties(handle, IntPtr.Zero, settings.PrinterName, IntPtr.Zero, IntPtr.Zero, 0);
             if (config.Length != sz || devMode.dmSize + devMode.dmDriverExtra != sz)
             {
+                Kernel32.GlobalUnlock(devModeHandle);
+                Kernel32.GlobalFree(devModeHandle);
                 return;
             }
 
@@ -56,6 +61,7 @@ namespace Print.UI.Services.PrintDevice
             settings.SetHdevmode(devModePtr);
             settings.DefaultPageSettings.SetHdevmode(devModePtr);
             Kernel32.GlobalUnlock(devModeHandle);
+            Kernel32.GlobalFree(devModeHandle);
         }
 
         #endregion // Private
@@ -111,12 +117,15 @@ namespace Print.UI.Services.PrintDevice
                 Marshal.Copy(config, 0, devModePtr, config.Length);
             }
 
-            WinSpool.DocumentProperties(handle, IntPtr.Zero, settings.PrinterName, info, devModePtr, 14);
-            config = new byte[sz];
-            Marshal.Copy(info, config, 0, sz);
-            settings.SetHdevmode(info);
-            settings.DefaultPageSettings.SetHdevmode(info);
+            if (WinSpool.DocumentProperties(handle, IntPtr.Zero, settings.PrinterName, info, devModePtr, 14) == WinSpool.IDOK)
+            {
+                config = new byte[sz];
+                Marshal.Copy(info, config, 0, sz);
+                settings.SetHdevmode(info);
+                settings.DefaultPageSettings.SetHdevmode(info);
+            }
             Kernel32.GlobalUnlock(devModeHandle);
+            Kernel32.GlobalFree(devModeHandle);
             Marshal.FreeHGlobal(info);
             return config;
         }

@@ -73,6 +73,7 @@ namespace Print.UI.Services.PrintDevice
               browser.Document.Body.Style = "zoom: 4";
 
             ulong id = printRequest.Slip.Id;
+            bool failed = false;
 
             PrintDocument printDocument = new PrintDocument();
             printDocument.PrinterSettings = printerSettings;
@@ -108,12 +109,13 @@ namespace Print.UI.Services.PrintDevice
               }
               catch (Exception ex)
               {
+                failed = true;
                 Logger.Instance.Error("Failed to print slip", ex);
               }
             };
 
             printDocument.EndPrint += (s1, e1) =>
-              printRequest.InvokeOnFinished(false);
+              printRequest.InvokeOnFinished(failed);
 
             printDocument.Print();
           }
@@ -122,6 +124,10 @@ namespace Print.UI.Services.PrintDevice
             printRequest.InvokeOnFinished(true);
             Logger.Instance.Error("Failed to print slip!", ex);
             Logger.Instance.Error("Slip id", printRequest.Slip.Id, "return it back");
+          }
+          finally
+          {
+            browser.Dispose();
           }
         };
         #endregion
@@ -132,6 +138,7 @@ namespace Print.UI.Services.PrintDevice
       }
       catch (Exception ex)
       {
+        browser.Dispose();
         printRequest.InvokeOnFinished(true);
         Logger.Instance.Error("Failed to print slip!", ex);
         Logger.Instance.Error("Slip id", printRequest.Slip.Id, "return it back");
@@ -242,6 +249,7 @@ namespace Print.UI.Services.PrintDevice
       PrinterDeviceConfig config = request.Config;
       PrinterSettings printerSettings = printerDevice.ApplyConfig(handle, config);
 
+      bool failed = false;
       PrintDocument printDocument = new PrintDocument();
       printDocument.PrinterSettings = printerSettings;
       printDocument.BeginPrint += (s, e) =>
@@ -254,13 +262,16 @@ namespace Print.UI.Services.PrintDevice
           bool drawn = drawPrintImage(e.Graphics, bitmap, bitmap.Width < 500 || request.Slip.IsScale,
             request.PrintType, request.Slip.Id);
           if (!drawn)
+          {
+            failed = true;
             Logger.Instance.Warn("Print procedure has been failed!");
+          }
         };
       printDocument.EndPrint += (s, e) =>
         {
           Logger.Instance.Info("End print of page for slip", request.Slip.Id, "with size", bitmap.Size,
               "scale", request.Slip.IsScale, "type", request.PrintType);
-          request.InvokeOnFinished(false);
+          request.InvokeOnFinished(failed);
         };
 
       printDocument.Print();

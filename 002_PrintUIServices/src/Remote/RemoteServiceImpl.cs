@@ -377,7 +377,7 @@ namespace Print.UI.Services.Remote
             Logger.Instance.Info("Request updates for", accountId);
 
             var fullLanguageName = LocalizationEngine.CurrentLanguage.ToString();
-            var language         = CultureInfo.InstalledUICulture.ThreeLetterWindowsLanguageName;
+            var language         = CultureInfo.InstalledUICulture.TwoLetterISOLanguageName.ToUpperInvariant();
             if (language.Length > 2)
             {
                 language = language.Substring(0, 2);
@@ -469,12 +469,14 @@ namespace Print.UI.Services.Remote
                 Logger.Instance.Info("Packed updates has been saved, notify update service");
                 publishUpdatesDataEvent(new UpdatesDataReceivedEvent(this, result, localVersion, remoteVersion, remotePath, type));
             }
-            catch
+            catch (Exception ex)
             {
+                Logger.Instance.Warn("Failed to get updates data", ex);
                 if (IsUpdatesDownloading)
                 {
                     IsUpdatesDownloading = false;
                 }
+                publishUpdatesDataEvent(new UpdatesDataReceivedEvent(this, false, localVersion, remoteVersion, remotePath, type));
             }
         }
     }

@@ -82,6 +82,7 @@ namespace Print.UI.Services.AuthDevice.Scanners.Extensions
             catch (Exception ex)
             {
                 Singleton<Logger>.Instance.Info("Failed to connect to device", ex);
+                Disconnect();
                 return false;
             }
         }
@@ -151,55 +152,64 @@ namespace Print.UI.Services.AuthDevice.Scanners.Extensions
             if (err != SCardError.Success)
             {
                 Singleton<Logger>.Instance.Warn("Could not begin transaction");
+                reader.Disconnect(SCardReaderDisposition.Reset);
                 return false;
             }
 
-            Singleton<Logger>.Instance.Info("Prepare for PCI reading");
-            SCardPCI sendPci = new SCardPCI();
-            IntPtr receivePci = SCardPCI.GetPci(reader.ActiveProtocol);
-            Singleton<Logger>.Instance.Info("PCI has been read");
-
-            byte[] receiveBuffer = new byte[256];
-            byte[] command = apdu.ToArray();
-
-            Singleton<Logger>.Instance.Info("Prepare for transmition");
-            err = reader.Transmit(
-                receivePci,
-                command,
-                sendPci,
-                ref receiveBuffer
-            );
-            Singleton<Logger>.Instance.Info("Result of transmition", err);
-
-            if (err != SCardError.Success)
-                Singleton<Logger>.Instance.Warn("Error: " + SCardHelper.StringifyError(err));
-
-            ResponseApdu response = new ResponseApdu(receiveBuffer, IsoCase.Case2Short, reader.ActiveProtocol);
-
-            if (response.HasData)
+            try
             {
-                Singleton<Logger>.Instance.Info("Apdu has been parsed, extract data");
+                Singleton<Logger>.Instance.Info("Prepare for PCI reading");
+                SCardPCI sendPci = new SCardPCI();
+                IntPtr receivePci = SCardPCI.GetPci(reader.ActiveProtocol);
+                Singleton<Logger>.Instance.Info("PCI has been read");
 
-                byte[] parsedData = response.GetData();
-                data = new byte[16];
-                data[0] = (byte)parsedData.Length;
-                parsedData.CopyTo(data, 1);
+                byte[] receiveBuffer = new byte[256];
+                byte[] command = apdu.ToArray();
 
-                Singleton<Logger>.Instance.Info("Data extracted and copied");
-                isInserted = true;
+                Singleton<Logger>.Instance.Info("Prepare for transmition");
+                err = reader.Transmit(
+                    receivePci,
+                    command,
+                    sendPci,
+                    ref receiveBuffer
+                );
+                Singleton<Logger>.Instance.Info("Result of transmition", err);
+
+                if (err != SCardError.Success)
+                {
+                    Singleton<Logger>.Instance.Warn("Error: " + SCardHelper.StringifyError(err));
+                    return false;
+                }
+
+                ResponseApdu response = new ResponseApdu(receiveBuffer, IsoCase.Case2Short, reader.ActiveProtocol);
+
+                if (response.HasData)
+                {
+                    Singleton<Logger>.Instance.Info("Apdu has been parsed, extract data");
+
+                    byte[] parsedData = response.GetData();
+                    data = new byte[16];
+                    data[0] = (byte)parsedData.Length;
+                    parsedData.CopyTo(data, 1);
+
+                    Singleton<Logger>.Instance.Info("Data extracted and copied");
+                    isInserted = true;
+                }
+                else
+                {
+                    Singleton<Logger>.Instance.Info("Apdu has been parsed but it is empty");
+                    isInserted = false;
+                    Singleton<Logger>.Instance.Warn("Card reader has no data");
+                }
             }
-            else
+            finally
             {
-                Singleton<Logger>.Instance.Info("Apdu has been parsed but it is empty");
-                isInserted = false;
-                Singleton<Logger>.Instance.Warn("Card reader has no data");
+                Singleton<Logger>.Instance.Info("Prepare for end of transaction");
+                reader.EndTransaction(SCardReaderDisposition.Leave);
+                Singleton<Logger>.Instance.Info("Prepare for disconnection");
+                reader.Disconnect(SCardReaderDisposition.Reset);
+                Singleton<Logger>.Instance.Info("Done");
             }
-
-            Singleton<Logger>.Instance.Info("Prepare for end of transaction");
-            reader.EndTransaction(SCardReaderDisposition.Leave);
-            Singleton<Logger>.Instance.Info("Prepare for disconnection");
-            reader.Disconnect(SCardReaderDisposition.Reset);
-            Singleton<Logger>.Instance.Info("Done");
 
             return true;
         }

@@ -4,7 +4,7 @@
  * opens the port through connectImpl and starts a one-second timer. Each tick either probes the
  * open reader and closes it on a hard error, or retries opening it and feeds any card it finds
  * into RdNotifyProc as if the device had sent it. RdNotifyProc keeps mLastInserted and mLastCode,
- * which the timer also reads, so a removal is only reported after an insert.
+ * which the timer also reads and clears on a lost reader, so a removal is only reported after an insert.
  */
 using System;
 using System.Linq;
@@ -70,6 +70,8 @@ namespace Print.UI.Services.AuthDevice.Scanners.Extensions
                     if (mLastInserted)
                     {
                         Singleton<Shared.Log.Logger>.Instance.Info("Notify about card removing");
+                        mLastInserted = false;
+                        mLastCode = null;
                         onRFIDCardStateChanged(new RFIDCardStateChangedEventArgs(false, null));
                     }
 
@@ -144,6 +146,7 @@ namespace Print.UI.Services.AuthDevice.Scanners.Extensions
             if (result < 0)
             {
                 Singleton<Shared.Log.Logger>.Instance.Warn("Fail ZR_Rd_SetNotification " + result);
+                ZRIntf.ZR_Rd_Close(mHandle);
                 return false;
             }
 
