@@ -260,7 +260,7 @@ namespace Print.UI.Services.AuthDevice
       if (result)
       {
         Singleton<Shared.Log.Logger>.Instance.Info("Auth device has been connected, map events");
-        extension.RFIDCardStateChanged += new EventHandler<RFIDCardStateChangedEventArgs>(onExtension_RFIDCardStateChanged);
+        extension.RFIDCardStateChanged += onExtension_RFIDCardStateChanged;
       }
       else
         Singleton<Shared.Log.Logger>.Instance.Info("Auth device failed to connect");
@@ -280,7 +280,7 @@ namespace Print.UI.Services.AuthDevice
 
 
       Singleton<Shared.Log.Logger>.Instance.Info("Unmap event");
-      extension.RFIDCardStateChanged -= new EventHandler<RFIDCardStateChangedEventArgs>(onExtension_RFIDCardStateChanged);
+      extension.RFIDCardStateChanged -= onExtension_RFIDCardStateChanged;
 
       Singleton<Shared.Log.Logger>.Instance.Info("Prepare for disconnection");
       extension.Disconnect();

@@ -34,7 +34,7 @@ namespace Print.UI.Services.Cashier
     {
       base.onStart();
 
-      mTimer.OnElapsed += new EventHandler<TimerElapsedEventArgs>(onTimer_OnElapsed);
+      mTimer.OnElapsed += onTimer_OnElapsed;
       startSettingsMonitoringTimer(TimeSpan.FromMilliseconds(100));
     }
 
@@ -64,7 +64,7 @@ namespace Print.UI.Services.Cashier
       base.onStop();
 
       stopSettingsMonitoringTimer();
-      mTimer.OnElapsed -= new EventHandler<TimerElapsedEventArgs>(onTimer_OnElapsed);
+      mTimer.OnElapsed -= onTimer_OnElapsed;
     }
 
     private void publishCashierLoginStateChangedEvent(CashierLoginStateChangedEvent ev)
@@ -138,7 +138,7 @@ namespace Print.UI.Services.Cashier
     {
       publishCashierLoginStateChangedEvent(new CashierLoginStateChangedEvent(this, false));
     }
-    private void onLogin(Shared.Config.Auth.AuthConfig config)
+    private void onLogin(AuthConfig config)
     {
       publishCashierLoginStateChangedEvent(new CashierLoginStateChangedEvent(this, true, config.Uuid));
     }

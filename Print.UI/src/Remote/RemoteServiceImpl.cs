@@ -11,11 +11,9 @@ namespace Print.UI.Services.Remote
     using Print.Shared.Services.Bus;
     using Print.Shared.Threading;
     using Print.Shared.Log;
-    using Print.UI.Core.UI;
     using Print.UI.Services.Bus;
     using Print.UI.Services.Remote.RemoteParams;
     using Print.UI.Services.Bus.NetworkEvents;
-    using TimeSpan = System.TimeSpan;
 
     public sealed class RemoteServiceImpl : BaseClientService<RemoteServiceImpl>, IRemoteService
     {
@@ -376,7 +374,6 @@ namespace Print.UI.Services.Remote
             var accountId = Singleton<AppConfig>.Instance.Default.AccountId;
             Logger.Instance.Info("Request updates for", accountId);
 
-            var fullLanguageName = LocalizationEngine.CurrentLanguage.ToString();
             var language         = CultureInfo.InstalledUICulture.TwoLetterISOLanguageName.ToUpperInvariant();
             if (language.Length > 2)
             {

@@ -16,7 +16,7 @@ namespace Print.Shared.Common.Processes
 				{
 					psi.Verb = "runas";
 				}
-				using var proc = System.Diagnostics.Process.Start(psi);
+				using var proc = Process.Start(psi);
 				proc.WaitForExit();
 				return proc.ExitCode;
 			}
@@ -37,7 +37,7 @@ namespace Print.Shared.Common.Processes
 					psi.Verb = "runas";
 				}
 
-				using var proc = System.Diagnostics.Process.Start(psi);
+				using var proc = Process.Start(psi);
 
 				return proc.Id;
 			}
@@ -115,9 +115,9 @@ namespace Print.Shared.Common.Processes
 
 			psi.FileName = "cmd.exe";
 
-			System.Diagnostics.Process.Start(psi)?.Dispose();
+			Process.Start(psi)?.Dispose();
 
-            var thisProc = System.Diagnostics.Process.GetCurrentProcess();
+            var thisProc = Process.GetCurrentProcess();
 			thisProc.Kill();
 		}
 

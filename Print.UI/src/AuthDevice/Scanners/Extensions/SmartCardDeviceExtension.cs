@@ -30,8 +30,8 @@ namespace Print.UI.Services.AuthDevice.Scanners.Extensions
                 mMonitor = new SCardMonitor(mContext, SCardScope.System, true);
                 Singleton<Logger>.Instance.Info("Ok, connected, map events");
 
-                mMonitor.CardInserted += new CardInsertedEvent(onMonitor_CardInserted);
-                mMonitor.CardRemoved += new CardRemovedEvent(onMonitor_CardRemoved);
+                mMonitor.CardInserted += onMonitor_CardInserted;
+                mMonitor.CardRemoved += onMonitor_CardRemoved;
                 Singleton<Logger>.Instance.Info("Events has been mapped, initialization has been done successfully");
                 return true;
             }
@@ -220,8 +220,8 @@ namespace Print.UI.Services.AuthDevice.Scanners.Extensions
             try
             {
                 Singleton<Logger>.Instance.Info("Unmap events from monitor");
-                mMonitor.CardInserted -= new CardInsertedEvent(onMonitor_CardInserted);
-                mMonitor.CardRemoved -= new CardRemovedEvent(onMonitor_CardRemoved);
+                mMonitor.CardInserted -= onMonitor_CardInserted;
+                mMonitor.CardRemoved -= onMonitor_CardRemoved;
                 Singleton<Logger>.Instance.Info("Cancel monitor and release context");
                 mMonitor.Cancel();
                 mContext.Release();

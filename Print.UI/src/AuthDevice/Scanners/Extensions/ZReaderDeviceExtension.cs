@@ -8,6 +8,7 @@
  */
 using System;
 using System.Linq;
+using System.Runtime.InteropServices;
 using Print.Shared.Common.Generics;
 using Print.Shared.Threading;
 using Print.UI.Services.AuthDevice.Scanners.ZReader;
@@ -44,7 +45,7 @@ namespace Print.UI.Services.AuthDevice.Scanners.Extensions
             mReconnectTimer = new ThreadPoolTimer("ZReaderDevice_Timer");
             mHandle = new IntPtr();
             mPortName = portName;
-            mReconnectTimer.Interval = TimeSpan.FromMilliseconds(1000).TotalMilliseconds;
+            mReconnectTimer.Interval = 1000;
             mReconnectTimer.OnElapsed += onReconnectTimer_OnElapsed;
         }
 
@@ -100,15 +101,15 @@ namespace Print.UI.Services.AuthDevice.Scanners.Extensions
                     // The card info is copied into unmanaged memory so RdNotifyProc can read it
                     // with PtrToStructure, the same way it reads device messages; the finally
                     // block frees it even if the call throws.
-                    IntPtr intPtr = System.Runtime.InteropServices.Marshal.AllocHGlobal(System.Runtime.InteropServices.Marshal.SizeOf(cardInfo));
+                    IntPtr intPtr = Marshal.AllocHGlobal(Marshal.SizeOf(cardInfo));
                     try
                     {
-                        System.Runtime.InteropServices.Marshal.StructureToPtr(cardInfo, intPtr, false);
+                        Marshal.StructureToPtr(cardInfo, intPtr, false);
                         RdNotifyProc(100, intPtr, IntPtr.Zero);
                     }
                     finally
                     {
-                        System.Runtime.InteropServices.Marshal.FreeHGlobal(intPtr);
+                        Marshal.FreeHGlobal(intPtr);
                     }
                 }
                 catch (Exception ex)
@@ -216,7 +217,7 @@ namespace Print.UI.Services.AuthDevice.Scanners.Extensions
                 switch (nmsg)
                 {
                     case 100:
-                        ZR_CARD_INFO cardinfo = (ZR_CARD_INFO)System.Runtime.InteropServices.Marshal.PtrToStructure(nmsgparam, typeof(ZR_CARD_INFO));
+                        ZR_CARD_INFO cardinfo = (ZR_CARD_INFO)Marshal.PtrToStructure(nmsgparam, typeof(ZR_CARD_INFO));
                         
                         // An undefined card type means there is no card, and a removal is reported
                         // only if an insert was reported before, so repeated empty reads stay
