@@ -100,7 +100,7 @@ namespace Print.UI.Services.AuthDevice
     {
       base.onStop();
 
-      DisconnectAuthrozationDevices();
+      DisconnectAuthorizationDevices();
     }
 
     /// <summary>
@@ -227,7 +227,7 @@ namespace Print.UI.Services.AuthDevice
     /// <summary>
     /// Disconnect from all authorization devices.
     /// </summary>
-    public void DisconnectAuthrozationDevices()
+    public void DisconnectAuthorizationDevices()
     {
       Singleton<Shared.Log.Logger>.Instance.Info("Prepare for disconnection for all auth devices");
       foreach (var device in mConnectedDevices)

@@ -18,6 +18,6 @@ namespace Print.UI.Services.AuthDevice
     bool IsDeviceConnected(DeviceType deviceType);
     AuthDeviceInfo GetConnectedDevice(DeviceType type);
     void ConnectAuthorizationDevice(AuthDeviceInfo device);
-    void DisconnectAuthrozationDevices();
+    void DisconnectAuthorizationDevices();
   }
 }

@@ -30,7 +30,7 @@ namespace Print.UI.Services.PrintDevice
     private readonly List<PrintDevice> mDevices = new List<PrintDevice>();
     #endregion
 
-    #region Parivate helper methods
+    #region Private helper methods
     private void printImpl(PrintRequest printRequest)
     {
       Thread thread = Thread.CurrentThread;
@@ -96,7 +96,7 @@ namespace Print.UI.Services.PrintDevice
                 if (printerSettings.DefaultPageSettings.PrintableArea.Width < 500 ||
                     printRequest.Slip.IsScale)
                 {
-                  DrawIVOImageScaled(id, browser, args);
+                  drawIVOImageScaled(id, browser, args);
                 }
                 else
                 {
@@ -159,7 +159,7 @@ namespace Print.UI.Services.PrintDevice
       }
     }
 
-    private void DrawIVOImageScaled(ulong id, WebBrowser browser, PrintPageEventArgs e)
+    private void drawIVOImageScaled(ulong id, WebBrowser browser, PrintPageEventArgs e)
     {
       //Preparing of original slip image
       Rectangle totalBrowserRect = browser.Document.Body.ScrollRectangle;

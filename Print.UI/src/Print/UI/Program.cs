@@ -144,7 +144,7 @@ namespace Print.UI
       else
       {
         authDevices.Enabled = false;
-        authDevices.DisconnectAuthrozationDevices();
+        authDevices.DisconnectAuthorizationDevices();
       }
     }
 
